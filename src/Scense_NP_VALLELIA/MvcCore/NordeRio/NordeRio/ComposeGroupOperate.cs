@@ -8,7 +8,6 @@ using CXML_XMLHelper;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using CYNENORTextLine;
-using CYNENORWall;
 using CXMTDOOR;
 
 namespace NordeRio
@@ -78,6 +77,12 @@ namespace NordeRio
             if (curpoint == MouDownPT)
             {
                 return;
+            }
+            if (Option == MouseOpt.IsMoveBody && Cur_Obj != null)
+            {
+                Cur_Obj.Move(MouDownPT, curpoint);
+                MouDownPT = curpoint;
+                m_scene.draw();
             }
         }
 
@@ -363,7 +368,7 @@ namespace NordeRio
             XmlElement Module = (XmlElement)outdoc.CreateNode(XmlNodeType.Element, "object", "");
             SavetBaseXml(Module);
             Module.SetAttribute("class", "ComposeGroup");
-            Module.InnerXml = n_ComposeGrop;
+            Module.InnerXml = n_ComposeGrop != "" ? n_ComposeGrop : string.Format("<ComposeGroup angle=\"{0}\" width=\"{1}\" length=\"{2}\" />", n_angle, n_width, n_length);
             XmlElement xe = (XmlElement)Module.SelectSingleNode("ComposeGroup");
             xe.SetAttribute("position", PointTool.getPoint(n_position, ','));
             xe.SetAttribute("xpos", n_xpos.ToString());
@@ -380,8 +385,7 @@ namespace NordeRio
         public override void Move(PointH center, PointH p)
         {
             PointH mvt = new PointH(p.X - center.X, p.Y - center.Y);
-            n_position = new PointH(n_position.X + mvt.X, n_position.Y + mvt.Y);
-            SetRect();
+            ReSetPosition(mvt.X, mvt.Y);
         }
 
         public override void DrawHouseImage(Graphics graph)
