@@ -47,15 +47,16 @@ public class ComposeGroupTests
     public void OpenLoadsCabinetsAndFetchesTheirFiles()
     {
         File.WriteAllText(Path.Combine(dir, "wood.jpg"), "t");
-        File.WriteAllText(Path.Combine(dir, "m.3ds"), "m");
-        string files = "<Material urlpath=\"" + new Uri(Path.Combine(dir, "wood.jpg")) + "\" imagefile=\"oak.jpg\" /><Material urlpath=\"\" imagefile=\"none.jpg\" /><Product BigClass=\"1\" UrlPath=\"" + new Uri(Path.Combine(dir, "m.3ds")) + "\" /><Product UrlPath=\"file:///missing/x.3ds\" />";
+        string name = Path.GetFileName(dir);
+        File.WriteAllText(Path.Combine(dir, name + ".3ds"), "m");
+        string files = "<Material urlpath=\"" + new Uri(Path.Combine(dir, "wood.jpg")) + "\" imagefile=\"" + name + ".jpg\" /><Material urlpath=\"\" imagefile=\"none.jpg\" /><Product BigClass=\"1\" UrlPath=\"" + new Uri(Path.Combine(dir, name + ".3ds")) + "\" /><Product UrlPath=\"file:///missing/x.3ds\" />";
         Open(Cabinet(1, 100, 100, 0).Replace("</object>", files + "</object>") + Cabinet(2, 1000, 100, 90));
         Assert.Equal(2, Cabinets().Count);
         Assert.Equal(1000, Cabinets()[1].n_points[1].X, 2);
         Assert.Equal(700, Cabinets()[1].n_points[1].Y, 2);
         string bin = AppDomain.CurrentDomain.BaseDirectory;
-        Assert.Equal("t", File.ReadAllText(Path.Combine(bin, "guiti_TieTu", "oak.jpg")));
-        Assert.Equal("m", File.ReadAllText(Path.Combine(bin, "guiti_moxing", "m.3ds")));
+        Assert.Equal("t", File.ReadAllText(Path.Combine(bin, "guiti_TieTu", name + ".jpg")));
+        Assert.Equal("m", File.ReadAllText(Path.Combine(bin, "guiti_moxing", name + ".3ds")));
     }
 
     [Fact]
