@@ -80,6 +80,7 @@ namespace ScenseBase
 
     public class Scene
     {
+        public const int m_unitsperpixel = 10;
         public Panel m_drawpanel;
         public bool New_ShowInsertBackImg = false;
         public ClickMessage New_ClickMessage = new ClickMessage();
@@ -146,7 +147,7 @@ namespace ScenseBase
             using (m_g = Graphics.FromImage(bmp))
             {
                 m_g.Clear(Color.White);
-                m_g.ScaleTransform(0.1f, 0.1f);
+                m_g.ScaleTransform(1f / m_unitsperpixel, 1f / m_unitsperpixel);
                 foreach (DrawObject obj in m_house.m_objects.Concat(m_tempobjects))
                 {
                     obj.draw();
@@ -218,10 +219,10 @@ namespace ScenseBase
                 return;
             }
             RectangleF rect = m_house.m_objects.Select(o => o.getRect()).Aggregate(RectangleF.Union);
-            using (Bitmap bmp = new Bitmap((int)Math.Ceiling(rect.Width / 10) + 1, (int)Math.Ceiling(rect.Height / 10) + 1))
+            using (Bitmap bmp = new Bitmap((int)Math.Ceiling(rect.Width / m_unitsperpixel) + 1, (int)Math.Ceiling(rect.Height / m_unitsperpixel) + 1))
             using (Graphics g = Graphics.FromImage(bmp))
             {
-                g.ScaleTransform(0.1f, 0.1f);
+                g.ScaleTransform(1f / m_unitsperpixel, 1f / m_unitsperpixel);
                 g.TranslateTransform(-rect.X, -rect.Y);
                 foreach (DrawObject obj in m_house.m_objects)
                 {

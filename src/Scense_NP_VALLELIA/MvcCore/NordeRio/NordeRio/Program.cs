@@ -20,16 +20,16 @@ namespace NordeRio
             {
                 if (e.Button == MouseButtons.Left)
                 {
-                    scene.m_curoperate.mousedown(MOUSE_TYPE.MOUSE_LEFT_DOWN, e.X * 10, e.Y * 10);
+                    scene.m_curoperate.mousedown(MOUSE_TYPE.MOUSE_LEFT_DOWN, e.X * Scene.m_unitsperpixel, e.Y * Scene.m_unitsperpixel);
                     form.Text = scene.New_ClickMessage.optype;
                 }
             };
-            panel.MouseMove += (s, e) => scene.m_curoperate.mousemove(MOUSE_TYPE.MOUSE_MOVE, e.X * 10, e.Y * 10);
+            panel.MouseMove += (s, e) => scene.m_curoperate.mousemove(MOUSE_TYPE.MOUSE_MOVE, e.X * Scene.m_unitsperpixel, e.Y * Scene.m_unitsperpixel);
             panel.MouseUp += (s, e) =>
             {
                 if (e.Button == MouseButtons.Left)
                 {
-                    scene.m_curoperate.mouseup(MOUSE_TYPE.MOUSE_LEFT_UP, e.X * 10, e.Y * 10);
+                    scene.m_curoperate.mouseup(MOUSE_TYPE.MOUSE_LEFT_UP, e.X * Scene.m_unitsperpixel, e.Y * Scene.m_unitsperpixel);
                 }
             };
             Action<string, FileDialog, Action<string>> addmenu = (text, dialog, act) => menu.Items.Add(text, null, (s, e) =>
