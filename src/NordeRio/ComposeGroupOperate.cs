@@ -345,11 +345,11 @@ namespace NordeRio
             n_rect = new Rectangle((int)n_xpos, (int)n_ypos, (int)n_width, (int)n_length);
             double ang = n_angle * Math.PI / 180;
             n_position = new PointH(n_xpos, n_ypos);
-            N_CenterPT = XuanZhuan(new PointH(Convert.ToSingle(n_position.X + n_width / 2), Convert.ToSingle(n_position.Y + n_length / 2)), n_position, ang);
+            N_CenterPT = XuanZhuan(new PointH(n_position.X + n_width / 2, n_position.Y + n_length / 2), n_position, ang);
             n_points[0] = n_position;
-            n_points[1] = XuanZhuan(new PointH(Convert.ToSingle(n_position.X + n_width), Convert.ToSingle(n_position.Y)), n_position, ang);
-            n_points[2] = XuanZhuan(new PointH(Convert.ToSingle(n_position.X + n_width), Convert.ToSingle(n_position.Y + n_length)), n_position, ang);
-            n_points[3] = XuanZhuan(new PointH(Convert.ToSingle(n_position.X), Convert.ToSingle(n_position.Y + n_length)), n_position, ang);
+            n_points[1] = XuanZhuan(new PointH(n_position.X + n_width, n_position.Y), n_position, ang);
+            n_points[2] = XuanZhuan(new PointH(n_position.X + n_width, n_position.Y + n_length), n_position, ang);
+            n_points[3] = XuanZhuan(new PointH(n_position.X, n_position.Y + n_length), n_position, ang);
         }
         public Point PointHToPoint(PointH p)
         {
@@ -360,7 +360,7 @@ namespace NordeRio
         {
             double exta = (jisuandian.X - yuandian.X) * Math.Cos(ang) - (jisuandian.Y - yuandian.Y) * Math.Sin(ang) + yuandian.X;
             double extb = (jisuandian.X - yuandian.X) * Math.Sin(ang) + (jisuandian.Y - yuandian.Y) * Math.Cos(ang) + yuandian.Y;
-            return new PointH((float)exta, (float)(extb));
+            return new PointH((float)exta, (float)extb);
         }
 
         public override XmlNode savetoxml(XmlDocument outdoc)
