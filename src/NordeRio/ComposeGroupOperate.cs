@@ -122,7 +122,6 @@ namespace NordeRio
                     New_ReadOldFile(olddata);
                 }
             }
-            return;
         }
 
         public void New_ReadOldFile(List<OldComposeGroupDT> olddata)
@@ -230,13 +229,9 @@ namespace NordeRio
 
             }
 
-            XmlNode node = Module;
-            XmlNodeList nodes = node.ChildNodes;
-
             List<string> proURL = new List<string>();
             List<string> baseURL = new List<string>();
-            bianlisuoyou(nodes, proURL, baseURL);
-            int productnum = count;
+            bianlisuoyou(Module.ChildNodes, proURL, baseURL);
             if (proURL.Count > 0)
             {
                 foreach (string purl in proURL)
@@ -384,8 +379,7 @@ namespace NordeRio
 
         public override void Move(PointH center, PointH p)
         {
-            PointH mvt = new PointH(p.X - center.X, p.Y - center.Y);
-            ReSetPosition(mvt.X, mvt.Y);
+            ReSetPosition(p.X - center.X, p.Y - center.Y);
         }
 
         public override void DrawHouseImage(Graphics graph)
@@ -434,12 +428,7 @@ namespace NordeRio
             GraphicsPath gp = new GraphicsPath();
             gp.AddRectangle(selectrec);
             Region re = new Region(gp);
-            bool b = false;
-            if (re.IsVisible(N_CenterPT))
-            {
-                b = true;
-            }
-            return b;
+            return re.IsVisible(N_CenterPT);
         }
 
         public void New_GetDetailValue()
