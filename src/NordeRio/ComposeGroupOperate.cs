@@ -420,7 +420,7 @@ namespace NordeRio
 
         public override System.Drawing.RectangleF getRect()
         {
-            return cal.check(n_points);
+            return cal.getBoundRect(n_points);
         }
 
         public override bool onhitrect(System.Drawing.RectangleF selectrec)

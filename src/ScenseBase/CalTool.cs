@@ -34,7 +34,7 @@ namespace ScenseBase
 
     public static class cal
     {
-        public static RectangleF check(PointH[] pts)
+        public static RectangleF getBoundRect(PointH[] pts)
         {
             return RectangleF.FromLTRB(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Max(p => p.X), pts.Max(p => p.Y));
         }
