@@ -427,8 +427,7 @@ namespace NordeRio
         {
             GraphicsPath gp = new GraphicsPath();
             gp.AddRectangle(selectrec);
-            Region re = new Region(gp);
-            return re.IsVisible(N_CenterPT);
+            return gp.IsVisible(N_CenterPT);
         }
 
         public void New_GetDetailValue()
@@ -466,8 +465,7 @@ namespace NordeRio
             using (GraphicsPath gp = new GraphicsPath())
             {
                 gp.AddLines(points.ToArray());
-                Region re = new Region(gp);
-                if (re.IsVisible(p))
+                if (gp.IsVisible(p))
                 {
                     info.m_hitstate = HIT_STATE.ELEMENT;
                     info.m_hitobject = this;

@@ -71,7 +71,7 @@ public class ComposeGroupTests
     [Fact]
     public void ClickSelectsAndClickOffClears()
     {
-        Open(Cabinet(1, 100, 100, 0) + Cabinet(2, 1000, 1000, 0));
+        Open(Cabinet(1, 100, 100, 30).Replace("600", "2000") + Cabinet(2, 1000, 1000, 0));
         Click(300, 300);
         Assert.True(Cabinets()[0].isSelected());
         Assert.Equal("composegroup", scene.New_ClickMessage.optype);
@@ -79,7 +79,7 @@ public class ComposeGroupTests
         Assert.False(Cabinets()[0].isSelected());
         Assert.Equal("", scene.New_ClickMessage.optype);
         scene.addObject(new DOOR(scene, "门") { N_wdoorid = 2 }, false);
-        Click(1200, 1200);
+        Click(1300, 1300);
         Assert.False(Cabinets()[1].isSelected());
     }
 
