@@ -71,7 +71,7 @@ public class ComposeGroupTests
     [Fact]
     public void ClickSelectsAndClickOffClears()
     {
-        Open(Cabinet(1, 100, 100, 30).Replace("600", "2000") + Cabinet(2, 1000, 1000, 0));
+        Open(Cabinet(1, 100, 100, 30).Replace("width=\"600\"", "width=\"2000\"") + Cabinet(2, 1000, 1000, 0));
         Click(300, 300);
         Assert.True(Cabinets()[0].isSelected());
         Assert.Equal("composegroup", scene.New_ClickMessage.optype);
