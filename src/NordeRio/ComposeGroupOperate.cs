@@ -196,10 +196,10 @@ namespace NordeRio
             n_position.Y = y;
         }
 
-        public override bool loadfromxml(System.Xml.XmlNode Module)
+        public override bool loadfromxml(XmlNode Module)
         {
-            LoadBaseXml((System.Xml.XmlElement)Module);
-            System.Xml.XmlElement source = (System.Xml.XmlElement)Module.SelectSingleNode("ComposeGroup");
+            LoadBaseXml((XmlElement)Module);
+            XmlElement source = (XmlElement)Module.SelectSingleNode("ComposeGroup");
 
             n_position = PointTool.getPoint("position", source, ',');
             XMLHelper.New_GetXmlAttract(source, "angle", ref n_angle);
@@ -418,12 +418,12 @@ namespace NordeRio
             draw(m_g);
         }
 
-        public override System.Drawing.RectangleF getRect()
+        public override RectangleF getRect()
         {
             return cal.getBoundRect(n_points);
         }
 
-        public override bool onhitrect(System.Drawing.RectangleF selectrec)
+        public override bool onhitrect(RectangleF selectrec)
         {
             GraphicsPath gp = new GraphicsPath();
             gp.AddRectangle(selectrec);
