@@ -211,10 +211,9 @@ namespace NordeRio
             XMLHelper.New_GetXmlAttract(source, "MoveType", ref n_movetype);
             XmlElement xe = (XmlElement)Module;
             XmlNodeList xnl = xe.GetElementsByTagName("Material");
-            foreach (XmlNode item in xnl)
+            foreach (XmlElement xe2 in xnl)
             {
                 string urlpath = "";
-                XmlElement xe2 = (XmlElement)item;
                 XMLHelper.New_GetXmlAttract(xe2, "urlpath", ref urlpath);
                 if (!string.IsNullOrWhiteSpace(urlpath))
                 {
